@@ -91,13 +91,17 @@ namespace CytaLin
 
         /// <summary>
         /// Setting Cancel keeps the window open after the user chose Cancel in CheckChangesAndSave.
+        /// The connection is closed only when the window really closes.
         /// </summary>
         void CollectionSettings_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             if (CheckChangesAndSave() == false)
             {
-                con.Close();
                 e.Cancel = true;
+            }
+            else
+            {
+                con.Close();
             }
         }
 

@@ -856,6 +856,7 @@ namespace CytaLin
 
         private void radioButtonLoanAll_Checked(object sender, RoutedEventArgs e)
         {
+            this.dgLoan.Visibility = System.Windows.Visibility.Visible;
             RefreshLoanGrid();
             ShowAllTabs();
         }
@@ -1459,13 +1460,14 @@ namespace CytaLin
         {
             string Species_string = "";
             int specimen_Count = 0;
+            int row = 0;
             switch (iLoanType)
             {
                 case "LO":
                     foreach (DataRowView rowView in GetItemsSourceRows(dgSpecies))
                     {
                         // The loan-out loop moves the grid selection as it goes, row by row.
-                        dgSpecies.SelectedIndex = specimen_Count;
+                        dgSpecies.SelectedIndex = row++;
                         Species_string = Species_string + rowView["NUMBER_OF_OBJECTS_INITIALLY"].ToString() +
                                                         this.fntab(1) +
                                                         rowView["TAXON_NAME_LOAN_TIME"].ToString() +
