@@ -525,7 +525,7 @@ namespace CytaLin
 
         /// <summary>
         /// Uses a new connection that is outside the shared transaction, so uncommitted loan-out
-        /// edits are not visible in the result. The connection is left open after the fill.
+        /// edits are not visible in the result. The connection is closed after the fill.
         /// </summary>
         public DataTable FetchLoanOut()
         {
@@ -533,11 +533,18 @@ namespace CytaLin
             OracleConnection connection = new OracleConnection(this.connectionPath);
             commandStr = "Select * From RALLEREX_BOTANIKK_LOAN.v_loan_out_heading";
             connection.Open();
-            OracleCommand COM = new OracleCommand(commandStr, connection);
-            DA.SelectCommand = COM;
-            DataTable table = new DataTable();
-            DA.Fill(table);
-            return table;
+            try
+            {
+                OracleCommand COM = new OracleCommand(commandStr, connection);
+                DA.SelectCommand = COM;
+                DataTable table = new DataTable();
+                DA.Fill(table);
+                return table;
+            }
+            finally
+            {
+                connection.Close();
+            }
         }
 
         /// <summary>
@@ -550,12 +557,19 @@ namespace CytaLin
             OracleConnection connection = new OracleConnection(this.connectionPath);
             commandStr = "Select * From RALLEREX_BOTANIKK_LOAN.v_LOAN_OUT_SPECIES where LOAN_OUT_HEADING_ID = :i_id";
             connection.Open();
-            OracleCommand COM = new OracleCommand(commandStr, connection);
-            COM.Parameters.Add(new OracleParameter(":i_id", DbValue(i_id)));
-            DA.SelectCommand = COM;
-            DataTable table = new DataTable();
-            DA.Fill(table);
-            return table;
+            try
+            {
+                OracleCommand COM = new OracleCommand(commandStr, connection);
+                COM.Parameters.Add(new OracleParameter(":i_id", DbValue(i_id)));
+                DA.SelectCommand = COM;
+                DataTable table = new DataTable();
+                DA.Fill(table);
+                return table;
+            }
+            finally
+            {
+                connection.Close();
+            }
         }
 
 
@@ -1372,8 +1386,15 @@ namespace CytaLin
 
             connection.Open();
 
-            cmd.ExecuteNonQuery();
-            return 1;
+            try
+            {
+                cmd.ExecuteNonQuery();
+                return 1;
+            }
+            finally
+            {
+                connection.Close();
+            }
         }
 
         /// <summary>
@@ -1392,11 +1413,18 @@ namespace CytaLin
             OracleConnection connection = new OracleConnection(this.connectionPath);
             commandStr = "select * from RALLEREX_BOTANIKK_LOAN." + view_name;
             connection.Open();
-            OracleCommand COM = new OracleCommand(commandStr, connection);
-            DA.SelectCommand = COM;
-            DataTable table = new DataTable();
-            DA.Fill(table);
-            return table;
+            try
+            {
+                OracleCommand COM = new OracleCommand(commandStr, connection);
+                DA.SelectCommand = COM;
+                DataTable table = new DataTable();
+                DA.Fill(table);
+                return table;
+            }
+            finally
+            {
+                connection.Close();
+            }
         }
     }
 }
