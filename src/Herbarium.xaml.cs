@@ -161,10 +161,10 @@ namespace CytaLin
                 return;
             }
             // Reuses the connection left by the last RefreshData. The finally block closes it
-            // again.
-            con.Open();
+            // again, or the save closes it before the reload replaces it.
             try
             {
+                con.Open();
                 // The returned id is assigned to a local PL/SQL variable and discarded. New rows
                 // get their id only from the reload after saving.
                 OracleCommand cmi = new OracleCommand(" declare result number; "
@@ -240,6 +240,7 @@ namespace CytaLin
                 string email = ((DataRowView)this.dgHerbarium.SelectedItem).Row["EMAIL"].ToString();
                 string phone = ((DataRowView)this.dgHerbarium.SelectedItem).Row["PHONE"].ToString();
                 string fax = ((DataRowView)this.dgHerbarium.SelectedItem).Row["FAX"].ToString();
+                con.Close();
                 RefreshData();
                 int rindex = 0;
                 foreach (DataRowView row in this.dgHerbarium.Items)

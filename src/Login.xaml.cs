@@ -180,6 +180,8 @@ namespace CytaLin
         {
             if (e.Key == System.Windows.Input.Key.Return)
             {
+                // Handled, so that the button does not also click itself on Enter and log in twice.
+                e.Handled = true;
                 Login_main();
             }
         }

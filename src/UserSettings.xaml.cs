@@ -90,10 +90,11 @@ namespace CytaLin
 
         private void bttnCommit_Click(object sender, RoutedEventArgs e)
         {
-            // Reuses the connection from the last RefreshData; the finally block closes it.
-            con.Open();
+            // Reuses the connection from the last RefreshData; the finally block closes it, or the
+            // save closes it before the reload replaces it.
             try
             {
+                con.Open();
                 // The insert does not pass a user name, while the update does. The returned id is
                 // discarded, and the reload picks up the stored row.
                 OracleCommand cmi = new OracleCommand("declare result number; "
@@ -162,6 +163,7 @@ namespace CytaLin
                 // Runs insert, update or delete for each changed row according to its RowState.
                 da.Update(ds, "USER_SETTINGS");
                 MessageBox.Show("Successfully Saved");
+                con.Close();
                 // Reloads the view so generated ids and any server-side values appear in the form.
                 RefreshData();
             }
