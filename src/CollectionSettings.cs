@@ -16,7 +16,8 @@ namespace CytaLin
         private OracleConnection con;
         private OracleCommand com;
         private OracleDataAdapter da;
-        private DataSet ds;
+        // Empty until RefreshData fills it, so that a window whose load failed still closes.
+        private DataSet ds = new DataSet();
         private OracleTransaction transaction;
 
         /// <summary>
@@ -171,7 +172,8 @@ namespace CytaLin
             }
             finally
             {
-                transaction.Dispose();
+                // No transaction was begun when the connection failed to open.
+                transaction?.Dispose();
             }
         }
 
