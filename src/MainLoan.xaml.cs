@@ -617,6 +617,9 @@ namespace CytaLin
             {
                 System.Windows.MessageBox.Show("Select either Add or Return to add or return specimens for the loan");
             }
+            // Cleared whatever the outcome, so that KeyUp does not handle the same Enter again and
+            // the next scan does not run on from this one.
+            textBoxLabelIdLO.Text = "";
         }
 
         /// <summary>
@@ -857,6 +860,7 @@ namespace CytaLin
         private void radioButtonLoanAll_Checked(object sender, RoutedEventArgs e)
         {
             this.dgLoan.Visibility = System.Windows.Visibility.Visible;
+            RefreshEnableSearch();
             RefreshLoanGrid();
             ShowAllTabs();
         }
@@ -1083,7 +1087,7 @@ namespace CytaLin
         }
 
         /// <summary>
-        /// A fresh add or return clears the box, and that fires this handler again with empty text.
+        /// AddOrReturnSpecimen clears the box, and that fires this handler again with empty text.
         /// The length check stops that second call there.
         /// </summary>
         private void textBoxLabelIdLO_TextChanged(object sender, TextChangedEventArgs e)
