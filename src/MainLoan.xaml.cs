@@ -1335,12 +1335,16 @@ namespace CytaLin
             // Every CRLF becomes a bare LF before typing. SendKeys then types each LF as one
             // Enter, so the export shows no doubled line breaks.
             strInput = strInput.Replace("\r\n", "\n"); // Just to be sure that the strings are sent ok
+            // The characters that SendKeys reads as keys or groups are put in braces, so they are
+            // typed as they stand.
+            strInput = System.Text.RegularExpressions.Regex.Replace(strInput, @"[+^%~(){}\[\]]", "{$0}");
             Process p1 = new Process();
+            bool started = false;
             try
             {
                 p1.StartInfo.FileName = "notepad.exe";
                 p1.EnableRaisingEvents = true;
-                p1.Start();
+                started = p1.Start();
                 // This waits at most one second for Notepad to be ready for input. If it is still
                 // not responding after that, the process is killed rather than sent keys.
                 p1.WaitForInputIdle(1000);
@@ -1356,9 +1360,13 @@ namespace CytaLin
             }
             catch (Exception ex)
             {
-                // This also runs when Start itself failed. In that case Kill may throw too.
-                p1.Kill();
+                // This also runs when Start itself failed, and then there is no Notepad to kill.
+                if (started && !p1.HasExited) p1.Kill();
                 System.Windows.MessageBox.Show(ex.Message.ToString());
+            }
+            finally
+            {
+                p1.Dispose();
             }
         }
         private string DatePickerSelecteValueToString(DatePicker dp)
@@ -1478,9 +1486,8 @@ namespace CytaLin
                                                         this.fntab(2) +
                                                         rowView["COMMENTS_FOR_LOAN_FORM"].ToString() +
                                                         this.fnNewline(1);
-                        // The count column must hold an integer. An empty or non-numeric cell
-                        // makes int.Parse throw.
-                        specimen_Count = specimen_Count + int.Parse(rowView["NUMBER_OF_OBJECTS_INITIALLY"].ToString());
+                        // The count column must hold an integer. An empty cell counts as none.
+                        specimen_Count = specimen_Count + (rowView.Row.IsNull("NUMBER_OF_OBJECTS_INITIALLY") ? 0 : int.Parse(rowView["NUMBER_OF_OBJECTS_INITIALLY"].ToString()));
 
                     }
                     break;
@@ -1493,7 +1500,7 @@ namespace CytaLin
                                                         this.fntab(2) +
                                                         rowView["COMMENTS"].ToString() +
                                                         this.fnNewline(1);
-                        specimen_Count = specimen_Count + int.Parse(rowView["NUMBER_OF_SPECIMENS_LOANED"].ToString());
+                        specimen_Count = specimen_Count + (rowView.Row.IsNull("NUMBER_OF_SPECIMENS_LOANED") ? 0 : int.Parse(rowView["NUMBER_OF_SPECIMENS_LOANED"].ToString()));
                     }
                     break;
                 case "GE":
@@ -1505,7 +1512,7 @@ namespace CytaLin
                                                         this.fntab(2) +
                                                         rowView["COMMENTS"].ToString() +
                                                         this.fnNewline(1);
-                        specimen_Count = specimen_Count + int.Parse(rowView["NUMBER_OF_SPECIMENS_LOANED"].ToString());
+                        specimen_Count = specimen_Count + (rowView.Row.IsNull("NUMBER_OF_SPECIMENS_LOANED") ? 0 : int.Parse(rowView["NUMBER_OF_SPECIMENS_LOANED"].ToString()));
                     }
                     break;
             }
