@@ -1,4 +1,4 @@
--- Part 1 of the herbarium loans schema: the tables and sequences of RALLEREX_BOTANIKK_LOAN, and the
+-- The herbarium loans schema: the tables and sequences of RALLEREX_BOTANIKK_LOAN, and the
 -- role that every user of the program is given. Run by a DBA, after the users RALLEREX_BOTANIKK_LOAN
 -- and MUSIT_BOTANIKK_LOAN exist (see README.md).
 

@@ -1,4 +1,4 @@
--- Part 1: the reference data that the program switches on (MainLoan GetMuseumIdentifier and
+-- The reference data that the program switches on (MainLoan GetMuseumIdentifier and
 -- GetCollectionIdentifier): the museums NHM, VM and UM, under each the six collections, and a
 -- collection settings row for each collection.
 

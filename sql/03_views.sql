@@ -1,4 +1,4 @@
--- Part 1: the views of RALLEREX_BOTANIKK_LOAN that the program reads. The heading views and v_loan
+-- The views of RALLEREX_BOTANIKK_LOAN that the program reads. The heading views and v_loan
 -- show the loans of the current collection only: the collection stored for USER by
 -- pkg_role_admin.ins_login.
 

@@ -1,4 +1,4 @@
--- Part 1: the two institution functions and the packages of museum/collection choice, institutions
+-- The two institution functions and the packages of museum/collection choice, institutions
 -- and user settings, in RALLEREX_BOTANIKK_LOAN. No routine commits: the program commits or rolls
 -- back its own transaction.
 

@@ -1,4 +1,4 @@
--- Part 1: MUSIT_BOTANIKK_LOAN, the collection settings and the reminder mailing. Its objects read
+-- MUSIT_BOTANIKK_LOAN: the collection settings and the reminder mailing. Its objects read
 -- and write the tables of RALLEREX_BOTANIKK_LOAN through the direct grants below. The mailing uses
 -- UTL_MAIL: see README.md for what the DBA sets up before this script.
 

@@ -1,4 +1,4 @@
--- Part 2: the loan packages of RALLEREX_BOTANIKK_LOAN. A new heading goes under the user's current
+-- The loan packages of RALLEREX_BOTANIKK_LOAN. A new heading goes under the user's current
 -- museum and collection (pkg_role_admin.ins_login). No routine commits: the program commits or
 -- rolls back its own transaction.
 

@@ -1,4 +1,4 @@
--- Part 2: pkg_input, which reads a label from the museum's collection database that holds it.
+-- pkg_input reads a label from the museum's collection database that holds it.
 -- i_schemaname names that database's schema (DBConnection.GetSchemaName in the program); it is
 -- checked with DBMS_ASSERT, and every value is bound. Each collection database has the table LABELS
 -- (label id, museum, collection, taxon name, label data) and grants SELECT on it to
