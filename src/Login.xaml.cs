@@ -51,10 +51,9 @@ namespace CytaLin
         }
 
         /// <summary>
-        /// Despite the name, there is no finally block. Any exception is handed to the handler and
-        /// not rethrown.
+        /// Any exception is handed to the handler and not rethrown.
         /// </summary>
-        public static void TryFinallyException(Action body, Action<Exception> exceptionhandler)
+        public static void TryCatchException(Action body, Action<Exception> exceptionhandler)
         { 
             try
             {
@@ -66,9 +65,9 @@ namespace CytaLin
             }
         }
         
-        public static void TryFinallyException_ShowMessage(Action body)
+        public static void TryCatchException_ShowMessage(Action body)
         {
-            TryFinallyException(body, e => { MessageBox.Show(e.Message + "\n" + e.StackTrace); });
+            TryCatchException(body, e => { MessageBox.Show(e.Message + "\n" + e.StackTrace); });
         }
 
         /// <summary>
@@ -85,7 +84,7 @@ namespace CytaLin
             {
                 // On failure the error is shown, l_connected stays false, and the window stays
                 // open for another try.
-                TryFinallyException_ShowMessage(() =>
+                TryCatchException_ShowMessage(() =>
                 {
                     using (var connection = new OracleConnection(connectionPath))
                     {
@@ -102,15 +101,15 @@ namespace CytaLin
 
                 if (l_connected == true)
                 {
-                    MainLoan window0 = new MainLoan(connectionPath);
+                    MainLoan mainWindow = new MainLoan(connectionPath);
                     // If Connect throws, the error is shown, but the login window still closes and
                     // the main window still opens.
-                    TryFinallyException_ShowMessage(() =>
+                    TryCatchException_ShowMessage(() =>
                     {
-                        window0.Connect(tbUserName.Text + "@" + cbDatabase.Text);
+                        mainWindow.Connect(tbUserName.Text + "@" + cbDatabase.Text);
                     });
                     this.Close();
-                    window0.Show();
+                    mainWindow.Show();
                     // Only the user name and database are saved for the next start. The password
                     // is never stored.
                     MySetttingsFile.Default.LoginUserName = tbUserName.Text;
