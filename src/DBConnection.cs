@@ -548,10 +548,10 @@ namespace CytaLin
         }
 
         /// <summary>
-        /// Despite its name this reads loan-out species rows for one heading. Like FetchLoanOut it
-        /// runs outside the shared transaction.
+        /// Reads the loan-out species rows of one heading. Like FetchLoanOut it runs outside the
+        /// shared transaction.
         /// </summary>
-        public DataTable FetchSpecimen(string i_id)
+        public DataTable FetchLoanOutSpecies(string i_id)
         {
             OracleDataAdapter DA = new OracleDataAdapter();
             OracleConnection connection = new OracleConnection(this.connectionPath);
@@ -1158,7 +1158,6 @@ namespace CytaLin
         public int NewLoanOutSpecimen(string i_loanid, string i_labelid, string i_museum, string i_collection)
         {
             MaybeStartTransaction();
-            string schemaname = GetSchemaName(i_collection);
 
             string taxonname = GetTaxonName(i_labelid, i_museum, i_collection);
 
@@ -1230,7 +1229,7 @@ namespace CytaLin
 
             // int.Parse throws FormatException for a non-numeric id, so bad input fails here
             // before the command is sent.
-            int po1 = int.Parse(i_loan_out_specimens_id);
+            int.Parse(i_loan_out_specimens_id);
 
             cmd.Connection = this.connection;
 
@@ -1254,7 +1253,7 @@ namespace CytaLin
             cmd.Parameters.Add("i_loan_out_species_id", OracleType.Number).Value = i_loan_out_species_id;
             cmd.Parameters["i_loan_out_species_id"].Direction = ParameterDirection.InputOutput;
 
-            int po1 = int.Parse(i_loan_out_species_id);
+            int.Parse(i_loan_out_species_id);
 
             cmd.Connection = this.connection;
 
@@ -1263,14 +1262,13 @@ namespace CytaLin
         }
 
         /// <summary>
-        /// Returns the label data text for one object from the package function. The local variable
-        /// is named taxonname, but it holds the TAB_VALUE column. On error the message is shown and
-        /// an empty string is returned.
+        /// Returns the label data text for one object from the package function. On error the
+        /// message is shown and an empty string is returned.
         /// </summary>
         public string LoanOutSpecimenReport(string i_labelid, string i_museum, string i_collection)
         {
             MaybeStartTransaction();
-            string taxonname = "";
+            string labelData = "";
             //Trenger schemaname for å sende med til funksjonen som finner TaxonName
             string schemaname = GetSchemaName(i_collection);
             OracleDataAdapter DA = new OracleDataAdapter(
@@ -1292,14 +1290,14 @@ namespace CytaLin
                 DataSet tempDS = new DataSet();
                 DA.Fill(tempDS, "TAB_VALUE");
 
-                taxonname = tempDS.Tables["TAB_VALUE"].Rows[0]["TAB_VALUE"].ToString();
+                labelData = tempDS.Tables["TAB_VALUE"].Rows[0]["TAB_VALUE"].ToString();
             }
             catch (Exception exc)
             {
                 MessageBox.Show(exc.ToString());
             }
 
-            return taxonname;
+            return labelData;
         }
 
         /// <summary>
@@ -1366,7 +1364,6 @@ namespace CytaLin
 
         public int TestLoanOut()
         {
-            OracleDataAdapter DA = new OracleDataAdapter();
             OracleConnection connection = new OracleConnection(this.connectionPath);
 
             OracleCommand cmd = new OracleCommand();
