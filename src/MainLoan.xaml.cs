@@ -520,7 +520,7 @@ namespace CytaLin
         /// </summary>
         private DataRowView GetDataRowViewByID(string i_id, String i_id_filedname)
         {
-            dynamic ret_val = null;
+            DataRowView ret_val = null;
             int count = 0;
             foreach (DataRowView dataRowView in dgLoan.Items)
             {
@@ -591,10 +591,8 @@ namespace CytaLin
         }
         string getSelectedLoanId(string i_master_id_name)
         {
-            string loan_id = "";
             DataRowView rowView = dgLoan.SelectedItem as DataRowView;
-            loan_id = rowView.Row[i_master_id_name].ToString();
-            return loan_id;
+            return rowView.Row[i_master_id_name].ToString();
         }
         /// <summary>
         /// Only one of Add or Return is checked at a time, because they are radio buttons in one
@@ -648,7 +646,7 @@ namespace CytaLin
                     // Pending edits are written before the insert, so the refresh below does not
                     // throw away unsaved changes.
                     dbconn.PostAllToDatabase();
-                    dbconn.NewLoanOutSpecimen(lblLoanId.Content.ToString(), lblIdenitifier, museum, collection).ToString();
+                    dbconn.NewLoanOutSpecimen(lblLoanId.Content.ToString(), lblIdenitifier, museum, collection);
                     RefreshLoanOutSpecimensGrid();
                     RefreshLoanOutSpeciesGrid();
                     // The box is cleared after each label is inserted. The loop keeps going over
@@ -659,10 +657,8 @@ namespace CytaLin
         }
         private void AddSpecie()
         {
-            string museum = GetMuseumIdentifier();
-            string collection = GetCollectionIdentifier();
             dbconn.PostAllToDatabase();
-            string speciesId = dbconn.NewLoanOutSpecie(lblLoanId.Content.ToString()).ToString();
+            dbconn.NewLoanOutSpecie(lblLoanId.Content.ToString());
             RefreshLoanOutSpeciesGrid();
         }
 
@@ -741,7 +737,7 @@ namespace CytaLin
             }
             catch (Exception ex)
             {
-                System.Windows.MessageBox.Show(ex.Message.ToString());
+                System.Windows.MessageBox.Show(ex.Message);
             }
         }
         /// <summary>
@@ -796,7 +792,7 @@ namespace CytaLin
         void search()
         {
             // An empty search reloads the full list. The "All" view ignores the search text.
-            if (tbSearch.Text.ToString() == "")
+            if (tbSearch.Text == "")
             {
                 RefreshLoanGrid();
                 return;
@@ -804,15 +800,15 @@ namespace CytaLin
             dgLoan.ItemsSource = null;
             if (radioButtonLoanOut.IsChecked.Value == true)
             {
-                dgLoan.ItemsSource = dbconn.RefreshLoanOut(tbSearch.Text.ToString()).DefaultView;
+                dgLoan.ItemsSource = dbconn.RefreshLoanOut(tbSearch.Text).DefaultView;
             }
             if (radioButtonLoanIn.IsChecked.Value == true)
             {
-                dgLoan.ItemsSource = dbconn.RefreshLoanIn(tbSearch.Text.ToString()).DefaultView;
+                dgLoan.ItemsSource = dbconn.RefreshLoanIn(tbSearch.Text).DefaultView;
             }
             if (radioButtonExchangeGift.IsChecked.Value == true)
             {
-                dgLoan.ItemsSource = dbconn.RefreshExchangeGift(tbSearch.Text.ToString()).DefaultView;
+                dgLoan.ItemsSource = dbconn.RefreshExchangeGift(tbSearch.Text).DefaultView;
             }
             if (radioButtonLoanAll.IsChecked.Value == true)
             {
@@ -1362,7 +1358,7 @@ namespace CytaLin
             {
                 // This also runs when Start itself failed, and then there is no Notepad to kill.
                 if (started && !p1.HasExited) p1.Kill();
-                System.Windows.MessageBox.Show(ex.Message.ToString());
+                System.Windows.MessageBox.Show(ex.Message);
             }
             finally
             {
