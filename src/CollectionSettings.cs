@@ -117,12 +117,12 @@ namespace CytaLin
 
         private void tEmail_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (tEmail.Text.ToString() != "")
+            if (tEmail.Text != "")
             {
                 try
                 {
-                    System.Net.Mail.MailAddress m = new System.Net.Mail.MailAddress(tEmail.Text.ToString().ToLower());
-                    if (m.Address != tEmail.Text.ToString().ToLower())
+                    System.Net.Mail.MailAddress m = new System.Net.Mail.MailAddress(tEmail.Text.ToLower());
+                    if (m.Address != tEmail.Text.ToLower())
                     {
                         Dispatcher.BeginInvoke((Action)(() => { tEmail.Focus(); }));
                     }
@@ -200,8 +200,8 @@ namespace CytaLin
                                                     i_email_frequency_in_days => :email_frequency_in_days,
                                                     i_email_last_sent_date => :email_last_sent_date);
 end;";
-                    OracleCommand x = new OracleCommand(sqlString, con);
-                    OracleParameterCollection p = x.Parameters;
+                    OracleCommand cmu = new OracleCommand(sqlString, con);
+                    OracleParameterCollection p = cmu.Parameters;
                     // The fourth argument names the DataTable column that supplies the value from
                     // each changed row.
                     p.Add(":collection_settings_id", OracleType.Number, 20, "collection_settings_id");
@@ -215,8 +215,8 @@ end;";
                     p.Add(":email_enable", OracleType.VarChar, 5, "email_enable");
                     p.Add(":email_frequency_in_days", OracleType.Number, 20, "email_frequency_in_days");
                     p.Add(":email_last_sent_date", OracleType.DateTime, 20, "email_last_sent_date");
-                    x.Transaction = transaction;
-                    da.UpdateCommand = x;
+                    cmu.Transaction = transaction;
+                    da.UpdateCommand = cmu;
 
                     // The adapter has only an UpdateCommand, so only Modified rows are sent to the
                     // procedure.

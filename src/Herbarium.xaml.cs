@@ -130,8 +130,8 @@ namespace CytaLin
         {
             // The new row has DBNull in every column and stays in Added state until Save inserts
             // it.
-            DataRow rowView = ds.Tables["HERBARIUM"].NewRow();
-            ds.Tables["HERBARIUM"].Rows.Add(rowView);
+            DataRow newRow = ds.Tables["HERBARIUM"].NewRow();
+            ds.Tables["HERBARIUM"].Rows.Add(newRow);
 
             int rindex = 0;
             foreach (DataRowView row in this.dgHerbarium.Items)

@@ -59,8 +59,8 @@ namespace CytaLin
                 // to bind to. That row is in Added state, so Save inserts it.
                 if (dgUserSettings.Items.Count == 0)
                 {
-                    DataRow rowView = ds.Tables["USER_SETTINGS"].NewRow();
-                    ds.Tables["USER_SETTINGS"].Rows.Add(rowView);
+                    DataRow newRow = ds.Tables["USER_SETTINGS"].NewRow();
+                    ds.Tables["USER_SETTINGS"].Rows.Add(newRow);
                 }
                 // Always edits the first row. Any further rows are visible in the grid but only
                 // reachable by clicking them.
